@@ -96,9 +96,9 @@ public sealed class InMemoryOutbox : IOutbox
 
         using (_sync.EnterScope())
         {
-            // The snapshot holds only this batch. An empty pending list yields an empty array, and
-            // earlier batches are not carried over.
-            _committedMessages = [.._pending];
+            // The batch is appended to the earlier ones, so an empty pending list leaves them as
+            // they are.
+            _committedMessages = _committedMessages.AddRange(_pending);
 
             _pending.Clear();
         }
