@@ -28,12 +28,12 @@ public class InMemoryOutboxTests
     public async Task Commit_WithFixedResult_ReturnsItAndCommitsNothing()
     {
         var failure = Result.Failure("down");
-        IOutbox outbox = new InMemoryOutbox(failure);
+        var outbox = new InMemoryOutbox(failure);
 
         await outbox.EnqueueAsync("a");
         Assert.Same(failure, await outbox.CommitAsync());
         Assert.Same(failure, await outbox.CommitAsync());
-        Assert.Empty(((InMemoryOutbox)outbox).CommittedMessages);
+        Assert.Empty(outbox.CommittedMessages);
     }
 
     [Fact]
